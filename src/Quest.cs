@@ -75,7 +75,7 @@ namespace MazeWalker {
         }
 
         // import.
-        public static void SendAction(string _action, string _object) {
+        public static void SendAction(string _action, string _object = null) {
             // The action is padded to 12 characters to line up in the log; e.g. "talk" becomes
             // "talk" followed by 8 spaces.
             var msg = string.Format("action={0,-12}", _action);

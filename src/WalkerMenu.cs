@@ -4,7 +4,6 @@ using RapidGUI;
 using Sc;
 using UniRx;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace MazeWalker {
 

@@ -40,22 +40,22 @@ public class WorldVM : LuaVM
 
 	public Map CreateBlankMazemap(int _w, int _h, string _floor, string _wall)
 	{
-		return Map.CreateBlankMazemap(cres, "stage.maze.map", _w, _h, _floor, _wall, instName: "Mazemap");
+		return Map.CreateBlankMazemap(cres, "stage.maze.map", _w, _h, _floor, _wall, _name: "Mazemap");
 	}
 	/// <summary>
 	/// Every call wraps stage.maze.map afresh through Map.Create; there is no caching.
 	/// </summary>
 	public Map GetMazemap()
 	{
-		return Map.Create(cres, "stage.maze.map", instName: "Mazemap");
+		return Map.Create(cres, "stage.maze.map", _name: "Mazemap");
 	}
 	public Map GetWakermap()
 	{
-		return Map.Create(cres, "walker.map", instName: "Walkermap");
+		return Map.Create(cres, "walker.map", _name: "Walkermap");
 	}
 	public Map GetWalkerview()
 	{
-		return Map.Create(cres, "walker.view", instName: "Walkerview");
+		return Map.Create(cres, "walker.view", _name: "Walkerview");
 	}
 
 
