@@ -24,7 +24,10 @@ namespace XLua {
     public class LuaEnv : IDisposable {
         internal readonly NLua.Lua i_lua = new NLua.Lua();
 
-        public LuaTable Global => (LuaTable)ToCs(i_lua.GetTable("_G"));
+        private LuaTable i_global;
+
+        // one reference to _G, kept: every dotted path starts from it.
+        public LuaTable Global => i_global ??= (LuaTable)ToCs(i_lua.GetTable("_G"));
 
         public LuaTable NewTable() {
             i_lua.State.NewTable();
