@@ -47,6 +47,18 @@ namespace MazeWalker.Tests {
             return Run();
         }
 
+        // the click offered frame by frame until a frame shows it as an enabled button, as the start
+        // offers a line read while the program is busy.
+        public static void Offer(string _label) {
+            for(int i = 0; i < 100; i++) {
+                text = ConsolePlayer.Frame(s_game, _label);
+                if(text.Contains($"[{_label}]")) {
+                    return;
+                }
+            }
+            throw new TimeoutException(_label);
+        }
+
         public static string Run() {
             for(int i = 0; i < 20000; i++) {
                 var prev = text;

@@ -55,6 +55,12 @@ namespace MazeWalker.Tests {
             Game.Click("Script");
             Game.Click("Step ❯");
             Assert.Equal((1, "TurnLeft"), (WorldVM.SI.cres.Get<int>("stage.round", false), Quest.walker_action_act));
+            // Stop during a run holds the round: later frames wait in round input.
+            Game.Offer("Run ▶");
+            Game.Offer("Stop ■");
+            var round = WorldVM.SI.cres.Get<int>("stage.round", false);
+            Game.Run();
+            Assert.Equal((round, Phase.State.RoundInput), (WorldVM.SI.cres.Get<int>("stage.round", false), Phase.state));
             Game.Click("Run ▶");
             Assert.Equal(new[] { Phase.State.QuestClear, Phase.State.Playable }, Game.states.TakeLast(2));
             Assert.Equal(78, WorldVM.SI.cres.Get<int>("stage.round", false));
