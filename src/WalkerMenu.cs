@@ -119,6 +119,12 @@ namespace MazeWalker {
 
 		static void GUI_Manual() {
 
+			// A run left on when the mode was switched to manual stops with play too, so it does not
+			// resume by itself when script mode is chosen on the next play.
+			if( Phase.is_inplay == false ) {
+				i_is_script_running.Off();
+			}
+
 			// update actions & objects
 			if( i_be_update_actions ) {
 				i_actions = Quest.GetActions();

@@ -61,6 +61,14 @@ namespace MazeWalker.Tests {
             var round = WorldVM.SI.cres.Get<int>("stage.round", false);
             Game.Run();
             Assert.Equal((round, Phase.State.RoundInput), (WorldVM.SI.cres.Get<int>("stage.round", false), Phase.state));
+            // A run left on in manual mode ends with play: the next quest's script waits for Run.
+            Game.Offer("Run ▶");
+            Game.Offer("Manual");
+            Game.Click("Quest Stop");
+            Game.StartQuest();
+            round = WorldVM.SI.cres.Get<int>("stage.round", false);
+            Game.Click("Script");
+            Assert.Equal((round, Phase.State.RoundInput), (WorldVM.SI.cres.Get<int>("stage.round", false), Phase.state));
             Game.Click("Run ▶");
             Assert.Equal(new[] { Phase.State.QuestClear, Phase.State.Playable }, Game.states.TakeLast(2));
             Assert.Equal(78, WorldVM.SI.cres.Get<int>("stage.round", false));
