@@ -85,6 +85,12 @@ namespace MazeWalker {
 		/// </summary>
 		static void PreGenerateGuiItems() {
 
+			// Leaving play always stops a running script, in either mode, so it does not resume by
+			// itself on the next play.
+			if( Phase.is_inplay == false ) {
+				i_is_script_running.Off();
+			}
+
 			// Script mode needs an active walker script; without one the panel drops back to
 			// manual so the mode field, which is disabled then, cannot leave the player stuck.
 			if( i_mode == OperationMode.Script && !LuaScript.Walker.is_active ) {
@@ -118,12 +124,6 @@ namespace MazeWalker {
 		}
 
 		static void GUI_Manual() {
-
-			// A run left on when the mode was switched to manual stops with play too, so it does not
-			// resume by itself when script mode is chosen on the next play.
-			if( Phase.is_inplay == false ) {
-				i_is_script_running.Off();
-			}
 
 			// update actions & objects
 			if( i_be_update_actions ) {
@@ -265,12 +265,6 @@ namespace MazeWalker {
 		static void GUI_Script() {
 
 			bool do_step = false;
-
-			// Leaving play always stops a running script so it does not resume by itself on the
-			// next play.
-			if( Phase.is_inplay == false ) {
-				i_is_script_running.Off();
-			}
 
 			using( new GUILayout.HorizontalScope()) {
 				using( new RGUI.EnabledScope( Phase.is_round_input && i_is_script_running.is_off )) {
