@@ -7,7 +7,7 @@ namespace MazeWalker
         /// the Lua-side data.
         /// </summary>
         public const string WorldVM_Rule_MapchipConvertTable = "rule.mapchip.convert_table";
-        public const string WorldVM_Rule_ItemTale = "rule.item_table";
+        public const string WorldVM_Rule_ItemTable = "rule.item_table";
         public const string WorldVM_Stage_MazeMap = "stage.maze.map";
         public const string WorldVM_Stage_WalkerPos = "stage.walker.pos";
 

@@ -40,7 +40,7 @@ namespace MazeWalker {
 			i_xt = xTable.Create( "Walker", null );
 			i_xt.is_sorted  = false;
 			i_xt.rgui.style = "folder";
-			i_xt.rgui.postGenerateGuiItems = PreGenerateGuiItems;
+			i_xt.rgui.postGenerateGuiItems = PostGenerateGuiItems;
 			i_xt.rgui.folder.Open();
 
 			// @param
@@ -83,7 +83,7 @@ namespace MazeWalker {
 		/// <summary>
 		/// Runs as the table's post-generate hook, drawing the panel after the table's own items.
 		/// </summary>
-		static void PreGenerateGuiItems() {
+		static void PostGenerateGuiItems() {
 
 			// Leaving play always stops a running script, in either mode, so it does not resume by
 			// itself on the next play.

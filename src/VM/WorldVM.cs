@@ -49,7 +49,7 @@ public class WorldVM : LuaVM
 	{
 		return Map.Create(cres, "stage.maze.map", _name: "Mazemap");
 	}
-	public Map GetWakermap()
+	public Map GetWalkermap()
 	{
 		return Map.Create(cres, "walker.map", _name: "Walkermap");
 	}

@@ -95,7 +95,7 @@ public class World_libcs_Walker
 
 	public Map GetWalkermap()
 	{
-		var walkermap = i_vm.GetWakermap();
+		var walkermap = i_vm.GetWalkermap();
 		if( walkermap == null )
 		{
 			i_log.Error("GetWalkermap", "not found, or invalid format.");
