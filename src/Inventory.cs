@@ -30,7 +30,7 @@ namespace MazeWalker {
             i_vm = _vm;
             // Inventories bound to the LocalVM are read-only; Add and Consume do nothing there and
             // return 0.
-            i_is_readonly = (LocalVM.SI == i_vm)? true: false;
+            i_is_readonly = (LocalVM.SI == i_vm);
             i_list = new Dictionary<string, int>();
 
             return true;

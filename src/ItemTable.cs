@@ -132,9 +132,7 @@ namespace MazeWalker
         /// <returns>Item-data class.</returns>
         public ItemData GetItemByName(string _name)
         {
-            // An empty or null name returns null, whatever the logger returns.
-            if ( _name == null || _name.Length < 1 ) { if ( !i_vm.log.Error( "ItemTable.GetItemByName", "invalid arguments.", false ) ) { return null;}
-                return null; }
+            if ( _name == null || _name.Length < 1 ) { i_vm.log.Error( "ItemTable.GetItemByName", "invalid arguments.", false ); return null; }
 
             return ItemData.Create( i_vm, _name );
         }
@@ -146,8 +144,7 @@ namespace MazeWalker
         /// <returns>Item-data class.</returns>
         public ItemData GetItemByMapchip(string _mapchip)
         {
-            if (IsInvalidMapchip(_mapchip)) { if (!i_vm.log.Error("ItemTable.GetItemByMapchip", "invalid arguments.", false)) { return null; }
-                return null; }
+            if (IsInvalidMapchip(_mapchip)) { i_vm.log.Error("ItemTable.GetItemByMapchip", "invalid arguments.", false); return null; }
 
             return SeekItemDataByMapchip( _mapchip );
         }

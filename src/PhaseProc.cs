@@ -63,7 +63,7 @@ namespace MazeWalker {
 
                 if(2 <= _retv.Length) {
                     var strv = _retv[1] as string;
-                    if((strv != null) && (strv != null) && (0 < strv.Length)) {
+                    if((strv != null) && (0 < strv.Length)) {
                         this.info = strv;
                     }
                 }
@@ -517,7 +517,7 @@ namespace MazeWalker {
 
             if(2 <= _retv.Length) {
                 var strv = _retv[1] as string;
-                if((strv != null) && (strv != null) && (0 < strv.Length)) {
+                if((strv != null) && (0 < strv.Length)) {
                     ret.Item2 = strv;
                 }
             }

@@ -61,7 +61,7 @@ namespace MazeWalker {
         }        
         // import.
         public static string[] GetActions() {
-            return (new List<string>(i_dic_walker_actions.Keys)).ToArray();
+            return i_dic_walker_actions.Keys.ToArray();
         }
         // import.
         public static string[] GetObjects(string _action) {

@@ -165,7 +165,7 @@ namespace MazeWalker
         /// <param name="_x">Relative X position.</param>
         /// <param name="_y">Relative Y position.</param>
         /// <returns>true = prowler.</returns>
-        public bool IsProwler( int _x, int _y ){ return int.TryParse( Get( _x, _y ), out int dummy ); }
+        public bool IsProwler( int _x, int _y ){ return int.TryParse( Get( _x, _y ), out _ ); }
 
         private bool IsNotAvailable( string _fname ) { return ( !is_readonly || i_vm.log.Warning( "WalkerMap." + _fname, "not available in LocalVM.", true ) ); }
     }

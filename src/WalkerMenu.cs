@@ -72,7 +72,7 @@ namespace MazeWalker {
 
 			// update objects
 
-			( i_action.rx as StringReactiveProperty )
+			i_action.rx
 				.DistinctUntilChanged()
 				.Subscribe( _=>{
 					i_be_update_objects = true;
@@ -312,11 +312,9 @@ namespace MazeWalker {
 			// The action list is fetched fresh on every call rather than read from the cached
 			// list, so button state follows the quest even before the next refresh.
 			var    acts = Quest.GetActions();
-			string act;
 
 			for( int i=0; i<acts.Length; i++ ) {
-				act = acts[i];
-				if( act == _act ) {
+				if( acts[i] == _act ) {
 					return true;
 				}
 			}
