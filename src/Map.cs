@@ -366,7 +366,7 @@ namespace MazeWalker
     public class StringArrayMap
     {
         private LogWriter i_log = null;
-        private char i_unknown_char = '?';
+        private char i_unknown_char = Map.C_MapChip_Unknown;
         private string[] i_map = null;
         /// <summary>
         /// Width comes from the first row. ParseMapdata guarantees that all rows share it.

@@ -116,9 +116,9 @@ public class World_libcs_Walker
 			return false;
 		}
 
-		var (walkerx, walkery) = walkerview.GetCharPos('@');
+		var (walkerx, walkery) = walkerview.GetCharPos(Map.C_MapChip_Walker);
 		if( walkerx < 0 || walkery < 0 )
-			return i_log.Error("UpdateWalkermap", $"not found walker-mark '{'@'}'.");
+			return i_log.Error("UpdateWalkermap", $"not found walker-mark '{Map.C_MapChip_Walker}'.");
 
 		var ret = true;
 		for(int j = 0; j < walkerview.height; j++)
@@ -135,10 +135,10 @@ public class World_libcs_Walker
 				var cret = convtable[cmaze, cview];
 				// A '\0' from the table is shown as '?' and makes the result false, but the
 				// remaining cells are still filled.
-				if( cret == '\0' )
+				if( cret == MapchipConverter.C_MapChip_Error )
 				{
 					ret = false;
-					cret = '?';
+					cret = Map.C_MapChip_Unknown;
 				}
 
 				// The maze cell under the walker is written to walker.current_mapchip, while the
@@ -146,7 +146,7 @@ public class World_libcs_Walker
 				if( i == walkerx && j == walkery )
 				{
 					i_vm.cres.DoString($"walker.current_mapchip = '{cret}'");
-					blank[i, j] = '@';
+					blank[i, j] = Map.C_MapChip_Walker;
 				}
 				else
 				{
